@@ -25,7 +25,7 @@ public sealed class GitCloneRunner : IGitCloneRunner
             Directory.CreateDirectory(spec.TargetDirectory);
             // Runs in the parent directory with the folder name as the last argument, so the clone
             // lands exactly at targetPath.
-            var cloneOk = await RunGitAsync(spec.TargetDirectory, "clone", spec.CloneUrl, repoName);
+            var cloneOk = await RunGitAsync(spec.TargetDirectory, cancellationToken, "clone", spec.CloneUrl, repoName);
             if (!cloneOk)
                 return Result.Error<string>(new SimpleError("git clone failed."));
             foreach (var (name, url) in spec.RemoteNameToUrl)
@@ -34,7 +34,7 @@ public sealed class GitCloneRunner : IGitCloneRunner
                 // remote add fail.
                 if (string.Equals(name, "origin", StringComparison.OrdinalIgnoreCase))
                     continue;
-                var addOk = await RunGitAsync(targetPath, "remote", "add", name, url);
+                var addOk = await RunGitAsync(targetPath, cancellationToken, "remote", "add", name, url);
                 // Stops at the first failing remote, leaving the clone and any remotes added so
                 // far in place.
                 if (!addOk)
@@ -48,7 +48,7 @@ public sealed class GitCloneRunner : IGitCloneRunner
         }
     }
 
-    private static async Task<bool> RunGitAsync(string workingDir, params string[] args)
+    private static async Task<bool> RunGitAsync(string workingDir, CancellationToken cancellationToken, params string[] args)
     {
         // Arguments go through ArgumentList without a shell, so URLs and names with spaces or
         // symbols reach git as single arguments.
@@ -57,7 +57,9 @@ public sealed class GitCloneRunner : IGitCloneRunner
         using var process = new Process { StartInfo = psi };
         process.Start();
         // Output is redirected but never read; the exit code alone decides success.
-        await process.WaitForExitAsync(CancellationToken.None);
+        // Cancelling kills git and everything it started, then ends the wait.
+        using var kill = cancellationToken.Register(() => process.Kill(entireProcessTree: true));
+        await process.WaitForExitAsync(cancellationToken);
         return process.ExitCode == 0;
     }
 }

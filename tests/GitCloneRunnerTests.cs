@@ -1,4 +1,6 @@
 using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
 using Velreza.Gitnautica.Provider.Domain;
 using Velreza.Gitnautica.Provider.Infrastructure;
 using Xunit;
@@ -40,6 +42,23 @@ public sealed class GitCloneRunnerTests
 
         var missing = await runner.CloneAsync(new CloneSpec { FullName = "owner/other", CloneUrl = Path.Combine(_root, "missing"), TargetDirectory = Path.Combine(_root, "clones") });
         Assert.Equal("git clone failed.", missing.Failure?.Message);
+    }
+
+    [Fact]
+    public async Task CancellingStalledCloneEndsItAndKillsGit()
+    {
+        // A server that takes the connection and never answers, so git clone waits until killed.
+        var server = new TcpListener(IPAddress.Loopback, 0);
+        server.Start();
+        using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(1));
+        var clone = new GitCloneRunner().CloneAsync(new CloneSpec { FullName = "owner/name", CloneUrl = $"http://{server.LocalEndpoint}/owner/name.git", TargetDirectory = _root }, cancel.Token);
+
+        Assert.Same(clone, await Task.WhenAny(clone, Task.Delay(TimeSpan.FromSeconds(10))));
+        Assert.False((await clone).IsSuccess);
+        using var client = await server.AcceptTcpClientAsync();
+        using var closed = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        await client.GetStream().CopyToAsync(Stream.Null, closed.Token);
+        server.Stop();
     }
 
     private string MakeRepository()
